@@ -103,7 +103,7 @@ namespace PaperCutter
             canvas.SelectionCommitted += OnSelectionCommitted;
             canvas.ZoomChanged += OnCanvasZoomChanged;
             canvas.ImageChanged += (s, e) => { SyncZoomCombo(); UpdateStatus(); };
-            canvas.ShapeChanged += (s, e) => UpdateShapeUI();
+            canvas.ShapeChanged += (s, e) => { UpdateShapeUI(); UpdateStatus(); };
 
             // ---- Drag & drop (form + canvas) ----
             AllowDrop = true;
