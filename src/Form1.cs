@@ -5,7 +5,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
@@ -318,7 +317,7 @@ namespace PaperCutter
             using (var g = Graphics.FromImage(dst))
             {
                 g.Clear(background);
-                g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 g.PixelOffsetMode = PixelOffsetMode.Half;
                 // Width and height are passed explicitly so the source's DPI cannot rescale the
                 // drawing.
@@ -406,7 +405,7 @@ namespace PaperCutter
             // scaling happens, only a copy of the region.
             using (var g = Graphics.FromImage(cropped))
             {
-                g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 g.PixelOffsetMode = PixelOffsetMode.Half;
                 g.DrawImage(old,
                     new Rectangle(0, 0, width, height),
