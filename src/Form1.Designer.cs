@@ -129,15 +129,15 @@ namespace PaperCutter
             this.miFile.Text = "文件(&F)";
 
             this.miOpen.Name = "miOpen";
-            this.miOpen.ShortcutKeys = ((System.Windows.Forms.Keys)(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.O));
+            this.miOpen.ShortcutKeys = Keys.Control | Keys.O;
             this.miOpen.Text = "打开(&O)...";
 
             this.miSave.Name = "miSave";
-            this.miSave.ShortcutKeys = ((System.Windows.Forms.Keys)(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.S));
+            this.miSave.ShortcutKeys = Keys.Control | Keys.S;
             this.miSave.Text = "保存(&S)";
 
             this.miSaveAs.Name = "miSaveAs";
-            this.miSaveAs.ShortcutKeys = ((System.Windows.Forms.Keys)(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.S));
+            this.miSaveAs.ShortcutKeys = Keys.Control | Keys.Shift | Keys.S;
             this.miSaveAs.Text = "另存为(&A)...";
 
             this.miExit.Name = "miExit";
@@ -156,15 +156,15 @@ namespace PaperCutter
             this.miEdit.Text = "编辑(&E)";
 
             this.miUndo.Name = "miUndo";
-            this.miUndo.ShortcutKeys = ((System.Windows.Forms.Keys)(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Z));
+            this.miUndo.ShortcutKeys = Keys.Control | Keys.Z;
             this.miUndo.Text = "撤销(&U)";
 
             this.miCrop.Name = "miCrop";
-            this.miCrop.ShortcutKeys = ((System.Windows.Forms.Keys)(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.C));
+            this.miCrop.ShortcutKeys = Keys.Control | Keys.C;
             this.miCrop.Text = "裁剪(&C)";
 
             this.miSelectAll.Name = "miSelectAll";
-            this.miSelectAll.ShortcutKeys = ((System.Windows.Forms.Keys)(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.A));
+            this.miSelectAll.ShortcutKeys = Keys.Control | Keys.A;
             this.miSelectAll.Text = "全选(&A)";
 
             this.miClearSel.Name = "miClearSel";
@@ -200,11 +200,11 @@ namespace PaperCutter
             this.miFit.Text = "适应窗口(&F)";
 
             this.miZoomIn.Name = "miZoomIn";
-            this.miZoomIn.ShortcutKeys = ((System.Windows.Forms.Keys)(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Oemplus));
+            this.miZoomIn.ShortcutKeys = Keys.Control | Keys.Oemplus;
             this.miZoomIn.Text = "放大(&+)";
 
             this.miZoomOut.Name = "miZoomOut";
-            this.miZoomOut.ShortcutKeys = ((System.Windows.Forms.Keys)(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.OemMinus));
+            this.miZoomOut.ShortcutKeys = Keys.Control | Keys.OemMinus;
             this.miZoomOut.Text = "缩小(&-)";
 
             // Help menu
