@@ -207,7 +207,7 @@ namespace PaperCutter
             // A cropped save always asks for a path, with a "_裁剪" name suffix, so the source file
             // is not overwritten silently. The crop above has already been applied and stays
             // undoable if the dialog is cancelled.
-            if ((saveAs || string.IsNullOrEmpty(target)) || doCrop)
+            if (saveAs || string.IsNullOrEmpty(target) || doCrop)
             {
                 using (var dlg = new SaveFileDialog())
                 {
@@ -643,7 +643,7 @@ namespace PaperCutter
 
         private void OnRadiusTextBoxKeyPress(object sender, KeyPressEventArgs e)
         {
-            // Allow only digits, one decimal point, and control keys (backspace, etc.)
+            // Allow only digits, decimal points, and control keys (backspace, etc.)
             if (!char.IsControl(e.KeyChar) && !char.IsDigit(e.KeyChar) && e.KeyChar != '.')
                 e.Handled = true;
         }
@@ -863,11 +863,11 @@ namespace PaperCutter
                     var dstBuf = new byte[bytes];
                     var srcBuf = new byte[bytes];
                     Marshal.Copy(dstData.Scan0, dstBuf, 0, bytes);
+                    Marshal.Copy(srcData.Scan0, srcBuf, 0, bytes);
+
                     // Alpha is scaled by mask alpha / 255, for example 255 × 128 / 255 = 128 on an
                     // edge pixel, and 0 fully outside the shape. The product is at most 65025, so
                     // it fits in int before the division.
-                    Marshal.Copy(srcData.Scan0, srcBuf, 0, bytes);
-
                     // For each pixel multiply alpha by shape mask alpha (with AA).
                     for (int i = 3; i < bytes; i += 4)
                         dstBuf[i] = (byte)(dstBuf[i] * srcBuf[i] / 255);
