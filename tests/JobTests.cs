@@ -176,25 +176,27 @@ namespace PaperCutter
         }
 
         [Fact]
-        public void Save_WritesAnOpenedFileBack_AndAShapedCutAsPng()
+        public void Save_WritesAnOpenedFileBack_AndAShapedCutAsPng_AndClearsTheUnsavedMark()
         {
-            using (Form1 form = ShowWithImage("c.jpg", 200, 100))
-            {
-                string jpg = Get<string>(form, "_sourcePath");
-                Canvas(form).SetSelection(new RectangleF(0, 0, 50, 40));
-                Get<ToolStripMenuItem>(form, "miCrop").PerformClick();
-                Get<ToolStripMenuItem>(form, "miSave").PerformClick();
-                using (var saved = new Bitmap(jpg)) Assert.Equal(new Size(50, 40), saved.Size);
-                Assert.Equal("裁纸刀 - c.jpg", form.Text);
+            Form1 form = ShowWithImage("c.jpg", 200, 100);
+            string jpg = Get<string>(form, "_sourcePath");
+            Canvas(form).SetSelection(new RectangleF(0, 0, 50, 40));
+            Get<ToolStripMenuItem>(form, "miCrop").PerformClick();
+            Assert.Equal("裁纸刀 - c.jpg *", form.Text);
+            Get<ToolStripMenuItem>(form, "miSave").PerformClick();
+            using (var saved = new Bitmap(jpg)) Assert.Equal(new Size(50, 40), saved.Size);
+            Assert.Equal("裁纸刀 - c.jpg", form.Text);
 
-                PressKey(form, Keys.D3);
-                Canvas(form).SetSelection(new RectangleF(0, 0, 30, 20));
-                Get<ToolStripMenuItem>(form, "miCrop").PerformClick();
-                Get<ToolStripMenuItem>(form, "miSave").PerformClick();
-                string png = Path.ChangeExtension(jpg, ".png");
-                using (var saved = new Bitmap(png)) Assert.Equal(0, saved.GetPixel(0, 0).A);
-                Assert.Equal("裁纸刀 - c.png", form.Text);
-            }
+            PressKey(form, Keys.D3);
+            Canvas(form).SetSelection(new RectangleF(0, 0, 30, 20));
+            Get<ToolStripMenuItem>(form, "miCrop").PerformClick();
+            Get<ToolStripButton>(form, "btnSave").PerformClick();
+            string png = Path.ChangeExtension(jpg, ".png");
+            using (var saved = new Bitmap(png)) Assert.Equal(0, saved.GetPixel(0, 0).A);
+            Assert.Equal("裁纸刀 - c.png", form.Text);
+            // Saved, so closing asks nothing.
+            form.Close();
+            Assert.True(form.IsDisposed);
         }
 
         [Fact]
@@ -236,20 +238,6 @@ namespace PaperCutter
                 Assert.True(canvas.FitMode);
                 Assert.Equal(0, combo.SelectedIndex);
             }
-        }
-
-        [Fact]
-        public void UnsavedChanges_MarkTheTitle_AndASaveLetsTheWindowCloseWithoutAsking()
-        {
-            Form1 form = ShowWithImage("d.png");
-            Canvas(form).SelectAll();
-            Get<ToolStripMenuItem>(form, "miCrop").PerformClick();
-            Assert.Equal("裁纸刀 - d.png *", form.Text);
-
-            Get<ToolStripButton>(form, "btnSave").PerformClick();
-            Assert.Equal("裁纸刀 - d.png", form.Text);
-            form.Close();
-            Assert.True(form.IsDisposed);
         }
 
         [Fact]
